@@ -101,10 +101,9 @@ namespace o8gui_exe
                 case "-v":
                 case "--verbose":
                     // Options taking a value read args[i + 1] and then skip it; a value-taking
-                    // option given last throws and ends startup through the outer catch. The
-                    // parsed verbosity is not passed to the logger, which was already created
-                    // above.
+                    // option given last throws and ends startup through the outer catch.
                     log_verbosity = int.Parse(args[i + 1]);
+                    Utils.Log.Verbosity = log_verbosity;
                     i++;
                     break;
 
@@ -122,8 +121,7 @@ namespace o8gui_exe
                     // Changing into the folder and reading the current directory back turns a
                     // relative name into an absolute path; the original directory is restored
                     // right after.
-                    Directory.SetCurrentDirectory(Directory.GetCurrentDirectory() +
-                        Utils.DirSep + dir);
+                    Directory.SetCurrentDirectory(dir);
                     Utils.WorkspaceSettings.Directory = Directory.GetCurrentDirectory();
                     Directory.SetCurrentDirectory(cd);
                     i++;
