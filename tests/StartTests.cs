@@ -27,6 +27,7 @@ public class StartTests : IDisposable
     {
         if (process != null && !process.HasExited)
             process.Kill();
+        Directory.Delete(dir, true);
     }
 
     Process Run(string args)
