@@ -34,12 +34,14 @@ namespace Oscill8.Gui
         /// </summary>
         void CreateWorkspaceAndLoad(string sbml)
         {
+            XmlElement model = ModelOf(sbml);
             string dir = Utils.WorkspaceSettings.Directory ?? "wscache";
-            string file = Path.Combine(dir, ModelOf(sbml).GetAttribute("id") + ".xml");
+            string file = Path.Combine(dir, model.GetAttribute("id") + ".xml");
             Directory.CreateDirectory(dir);
             if (Utils.WorkspaceSettings.Overwrite || !File.Exists(file))
                 File.WriteAllText(file, sbml);
-            XmlElement model = ModelOf(File.ReadAllText(file));
+            else
+                model = ModelOf(File.ReadAllText(file));
             Text = "Oscill8 - " + model.GetAttribute("id");
             stateVariables.Items.Clear();
             foreach (XmlElement species in model.GetElementsByTagName("species", "*"))
