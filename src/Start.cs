@@ -102,8 +102,7 @@ namespace o8gui_exe
                 case "--verbose":
                     // Options taking a value read args[i + 1] and then skip it; a value-taking
                     // option given last throws and ends startup through the outer catch.
-                    log_verbosity = int.Parse(args[i + 1]);
-                    Utils.Log.Verbosity = log_verbosity;
+                    Utils.Log.Verbosity = int.Parse(args[i + 1]);
                     i++;
                     break;
 
