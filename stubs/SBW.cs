@@ -1,5 +1,5 @@
 // Stand-in for the Systems Biology Workbench (SBW): its C# library and its broker, which no
-// registry serves. Only what Start.cs calls. The broker's registry is a text file a module,
+// registry serves. Only what Start.cs calls. The broker's registry is a text file per module,
 // <local application data>/SBW/<uniqueName>.module; broker calls come from standard input, a
 // line each: "<service> <method> <file>", the file's text handed to the method as its argument.
 using System;
